@@ -13,6 +13,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
         public DownloadYourSignatureConfirmationWindow()
         {
             InitializeComponent();
+            iconImage.Source = WindowsStockIcons.InformationImageSource;
             FontFamily = SystemFonts.MessageFontFamily;
             FontSize = SystemFonts.MessageFontSize;
         }

@@ -480,7 +480,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 			DownloadSignatures();
 		}
 
-		private async void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
+		private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
 		{
 			UserSignatureDownloader userSignatureDownloader = new UserSignatureDownloader();
 			userSignatureDownloader.DownloadSignature(DeploymentToolConfiguration.Current.EmailAddress, null);
@@ -496,7 +496,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 					AzureAuthHelper authHelper = new AzureAuthHelper(this);
 					try
 					{
-						AuthenticationResult authenticationResult = await authHelper.Authenticate(false, false).ConfigureAwait(continueOnCapturedContext: true);
+						AuthenticationResult authenticationResult = authHelper.Authenticate(false, false).GetAwaiter().GetResult();
 						cloudEmailService = ((authenticationResult?.AccessToken != null) ? new Office365Service(authenticationResult.AccessToken) : null);
 					}
 					catch (MsalException)
@@ -530,7 +530,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 				AzureAuthHelper authHelper = new AzureAuthHelper(this);
 				try
 				{
-					AuthenticationResult authenticationResult = await authHelper.Authenticate(false, false).ConfigureAwait(continueOnCapturedContext: true);
+					AuthenticationResult authenticationResult = authHelper.Authenticate(false, false).GetAwaiter().GetResult();
 					cloudEmailService2 = ((authenticationResult?.AccessToken != null) ? new Office365Service(authenticationResult.AccessToken) : null);
 				}
 				catch (MsalException)
