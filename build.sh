@@ -9,7 +9,7 @@ work=$(mktemp -d)
 cp -r tests/data "$work/data"
 mono stubs/StandInServers/bin/Release/net48/StandInServers.exe 8731 "$work/data" &
 server=$!
-trap 'kill $server; rm -rf "$work"' EXIT
+trap 'kill $server 2>/dev/null || true; rm -rf "$work"' EXIT
 for _ in $(seq 50); do
   (echo > /dev/tcp/127.0.0.1/8731) 2>/dev/null && break
   sleep 0.2

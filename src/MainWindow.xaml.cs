@@ -373,7 +373,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 										authenticationResult = await azureAuthHelper.Authenticate(true, true).ConfigureAwait(continueOnCapturedContext: true);
 										if (((authenticationResult != null) ? authenticationResult.AccessToken : null) != null)
 										{
-											pushToOffice365Succeeded = userSignatureDownloader.PushToCloudService(office365Service, emailAddressTextBox.Text, null);
+											pushToOffice365Succeeded = userSignatureDownloader.PushToCloudService(new Office365Service(authenticationResult.AccessToken), emailAddressTextBox.Text, null);
 										}
 									}
 									catch (MsalException ex2)
