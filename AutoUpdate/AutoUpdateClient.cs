@@ -26,6 +26,7 @@ namespace FenleVik.SignatureAgent.AutoUpdate
 
         private string installerPath;
 
+        // Held so that the background checks' timer is not collected.
         private Timer backgroundCheckTimer;
 
         public event EventHandler<UpdateAvailableEventArgs> UpdateAvailable;

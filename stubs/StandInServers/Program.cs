@@ -10,7 +10,8 @@
  * <data folder>/access.txt says who may change which mailbox, a line each: an EWS bearer token or
  * a Google service-account address, a space, a mailbox. A signature that is set is kept in
  * <data folder>/mailboxes/<mailbox>.htm.
- *   POST /ews/exchange.asmx: UpdateUserConfiguration; 401 for a token it doesn't know.
+ *   POST /ews/exchange.asmx: UpdateUserConfiguration; 401 for a token it doesn't know,
+ *     ErrorAccessDenied for a mailbox that the token may not change.
  *   POST /google/token: a JWT-bearer grant (the assertion's signature is not checked); issues an
  *     access token to act as the assertion's sub when access.txt lets its iss do so.
  *   PATCH /gmail/v1/users/{user}/settings/sendAs/{address}: only an issued token's own address.
