@@ -33,7 +33,7 @@ namespace FenleVik.SignatureAgent.BusinessLogic.SignatureDownload
         public void DownloadSignature(string emailAddress, string signatureName = null)
         {
             string html = Fetch(emailAddress, "htm");
-            string text = Fetch(emailAddress, "txt");
+            string text = html == null ? null : Fetch(emailAddress, "txt");
             if (html == null || text == null)
                 throw new SignatureDownloadException("No signature has been set up for " + emailAddress + ". Set it up on the signature portal, then download it again.");
 
