@@ -12,7 +12,14 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
         {
             IntPtr handle = bitmap.GetHbitmap();
             var sizeOptions = BitmapSizeOptions.FromWidthAndHeight(bitmap.Width, bitmap.Height);
-            return Imaging.CreateBitmapSourceFromHBitmap(handle, IntPtr.Zero, Int32Rect.Empty, sizeOptions);
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(handle, IntPtr.Zero, Int32Rect.Empty, sizeOptions);
+            }
+            finally
+            {
+                NativeMethods.DeleteObject(handle);
+            }
         }
     }
 }

@@ -14,13 +14,17 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
             int stride = w * ((srs.Format.BitsPerPixel + 7) / 8);
             var bits = new byte[h * stride];
             srs.CopyPixels(bits, stride, 0);
-            Bitmap bitmap;
+            Icon retIcon;
             fixed (byte* ptr = bits)
             {
                 IntPtr intptr = new IntPtr((void*)ptr);
-                bitmap = new Bitmap(w, h, stride, PixelFormat.Format32bppPArgb, intptr);
+                using (var bitmap = new Bitmap(w, h, stride, PixelFormat.Format32bppPArgb, intptr))
+                {
+                    IntPtr hIcon = bitmap.GetHicon();
+                    retIcon = (Icon)Icon.FromHandle(hIcon).Clone();
+                    NativeMethods.DestroyIcon(hIcon);
+                }
             }
-            Icon retIcon = Icon.FromHandle(bitmap.GetHicon());
 
             return retIcon;
         }

@@ -11,11 +11,12 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
             NativeMethods.GetIconInfo(icon.Handle, out ICONINFO iconInfo);
 
             Bitmap bitmap = Bitmap.FromHbitmap(iconInfo.hbmColor);
-            NativeMethods.DestroyIcon(iconInfo.hbmColor);
-            NativeMethods.DestroyIcon(iconInfo.hbmMask);
+            NativeMethods.DeleteObject(iconInfo.hbmColor);
+            NativeMethods.DeleteObject(iconInfo.hbmMask);
 
             if (Image.GetPixelFormatSize(bitmap.PixelFormat) < 32)
             {
+                bitmap.Dispose();
                 return icon.ToBitmap();
             }
 
@@ -45,13 +46,20 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 
             bitmap.UnlockBits(bitmapData);
 
-            if (alpha)
+            using (bitmap)
+            using (iconBitmap)
             {
-                return new Bitmap(iconBitmap);
-            }
-            else
-            {
-                return new Bitmap(icon.ToBitmap());
+                if (alpha)
+                {
+                    return new Bitmap(iconBitmap);
+                }
+                else
+                {
+                    using (Bitmap iconToBitmap = icon.ToBitmap())
+                    {
+                        return new Bitmap(iconToBitmap);
+                    }
+                }
             }
         }
     }

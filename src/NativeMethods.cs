@@ -23,6 +23,9 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
         [DllImport("user32.dll")]
         internal static extern bool DestroyIcon(IntPtr hIcon);
 
+        [DllImport("gdi32.dll")]
+        internal static extern bool DeleteObject(IntPtr hObject);
+
         [DllImport("user32.dll")]
         internal static extern int GetWindowLong(IntPtr hWnd, int nIndex);
 

@@ -20,7 +20,9 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 
                     NativeMethods.SHGetStockIconInfo(SHSTOCKICONID.SIID_INFO, SHGSI_ICON, ref stockIconInfo);
 
-                    return Icon.FromHandle(stockIconInfo.hIcon);
+                    var icon = (Icon)Icon.FromHandle(stockIconInfo.hIcon).Clone();
+                    NativeMethods.DestroyIcon(stockIconInfo.hIcon);
+                    return icon;
                 }
                 else
                 {
