@@ -26,6 +26,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
             iconContextMenu.MenuItems.Add(exitMenuItem);
 
             notifyIcon.ContextMenu = iconContextMenu;
+            ownerWindow.Closed += this.ownerWindow_Closed;
         }
 
         public bool ExitRequested { get; set; }
@@ -45,6 +46,12 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
             ExitRequested = true;
             notifyIcon.Visible = false;
             ownerWindow.Close();
+        }
+
+        private void ownerWindow_Closed(object sender, EventArgs e)
+        {
+            notifyIcon.ContextMenu.Dispose();
+            notifyIcon.Dispose();
         }
     }
 }
