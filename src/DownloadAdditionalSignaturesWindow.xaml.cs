@@ -225,7 +225,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 
         private void editYourSignatureButton_Click(Object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start("https://www.signatureportal.example/signatures/redir.php?email=" + this.DefaultEmailAddress);
+            System.Diagnostics.Process.Start("https://www.signatureportal.example/signatures/redir.php?email=" + Uri.EscapeDataString(this.DefaultEmailAddress));
         }
 
         private void downloadYourSignatureNowButton_Click(Object sender, RoutedEventArgs e)
@@ -294,7 +294,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
         {
             if (this.otherEmailAddressTextBox.Text.Length > 0)
             {
-                System.Diagnostics.Process.Start("https://www.signatureportal.example/signatures/redir.php?email=" + this.otherEmailAddressTextBox.Text);
+                System.Diagnostics.Process.Start("https://www.signatureportal.example/signatures/redir.php?email=" + Uri.EscapeDataString(this.otherEmailAddressTextBox.Text));
             }
             else
             {
