@@ -514,7 +514,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 					DeploymentToolConfiguration.Current.LastOffice365SyncSucceeded = true;
 					SetOffice365ErrorVisibility(Visibility.Hidden);
 				}
-				else
+				else if (DeploymentToolConfiguration.Current.CloudDeploymentMode == CloudDeploymentMode.Office365)
 				{
 					DeploymentToolConfiguration.Current.LastOffice365SyncSucceeded = false;
 					SetOffice365ErrorVisibility(Visibility.Visible);
@@ -536,7 +536,6 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 				catch (MsalException)
 				{
 					cloudEmailService2 = null;
-					SetOffice365ErrorVisibility(Visibility.Visible);
 				}
 			}
 			else
@@ -547,7 +546,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 			{
 				DeploymentToolConfiguration.Current.SecondaryEmailLastOffice365SyncSucceeded = true;
 			}
-			else
+			else if (DeploymentToolConfiguration.Current.SecondaryEmailCloudDeploymentMode == CloudDeploymentMode.Office365)
 			{
 				DeploymentToolConfiguration.Current.SecondaryEmailLastOffice365SyncSucceeded = false;
 			}
