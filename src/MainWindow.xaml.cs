@@ -73,7 +73,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 		{
 			InitializeComponent();
 			DataObject.AddPastingHandler(downloadIntervalIntegerUpDown, downloadIntervalTextBox_Paste);
-			timer.Interval = 300000.0;
+			timer.Interval = FiveMinutesMilliseconds;
 			timer.Elapsed += timer_Elapsed;
 			backgroundWorker.DoWork += backgroundWorker_DoWork;
 			backgroundWorker.RunWorkerCompleted += backgroundWorker_RunWorkerCompleted;
@@ -102,7 +102,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 
 		private void EnableDisablePassword()
 		{
-			bool flag = cloudSyncCheckBox.IsChecked == true && cloudSyncComboBox.SelectedIndex + 1 == 1;
+			bool flag = cloudSyncCheckBox.IsChecked == true && (CloudDeploymentMode)(cloudSyncComboBox.SelectedIndex + 1) == CloudDeploymentMode.Office365;
 			if (office365SignatureDownloadErrorLabel != null)
 			{
 				if (flag && !DeploymentToolConfiguration.Current.LastOffice365SyncSucceeded)
@@ -163,7 +163,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 			}
 			repliesForwardsCheckBox.IsChecked = DeploymentToolConfiguration.Current.SetDefaultReplyForwardSignature;
 			cloudSyncCheckBox.IsChecked = DeploymentToolConfiguration.Current.CloudDeploymentMode != CloudDeploymentMode.None;
-			if (DeploymentToolConfiguration.Current.CloudDeploymentMode != 0)
+			if (DeploymentToolConfiguration.Current.CloudDeploymentMode != CloudDeploymentMode.None)
 			{
 				cloudSyncComboBox.SelectedIndex = (int)(DeploymentToolConfiguration.Current.CloudDeploymentMode - 1);
 			}
@@ -488,7 +488,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 			{
 				userSignatureDownloader.DownloadSignature(DeploymentToolConfiguration.Current.SecondaryEmailAddress, DeploymentToolConfiguration.Current.SecondaryEmailAddressSignatureName);
 			}
-			if (DeploymentToolConfiguration.Current.CloudDeploymentMode != 0)
+			if (DeploymentToolConfiguration.Current.CloudDeploymentMode != CloudDeploymentMode.None)
 			{
 				ICloudEmailService cloudEmailService;
 				if (DeploymentToolConfiguration.Current.CloudDeploymentMode == CloudDeploymentMode.Office365)
