@@ -16,7 +16,6 @@ using FenleVik.SignatureAgent.AutoUpdate;
 using FenleVik.SignatureAgent.BusinessLogic;
 using FenleVik.SignatureAgent.BusinessLogic.SignatureDownload;
 using System.Runtime.InteropServices;
-using SharpRaven.Data;
 using Microsoft.Identity.Client;
 
 namespace FenleVik.SignatureAgent.SignatureDeploymentTool
@@ -262,9 +261,6 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
         /// <param name="e">The <see cref="DispatcherUnhandledExceptionEventArgs"/> instance containing the event data.</param>
         private void Application_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
-            SentryEvent sentryEvent = new SentryEvent(e.Exception);
-            sentryEvent.Level = ErrorLevel.Fatal;
-
             // Reports the exception passed in through SentryHelper; e.Handled is not changed here.
             SentryHelper.CaptureUnhandledException(e.Exception);
         }

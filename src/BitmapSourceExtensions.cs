@@ -17,7 +17,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
             Icon retIcon;
             fixed (byte* ptr = bits)
             {
-                IntPtr intptr = new IntPtr((void*)ptr);
+                IntPtr intptr = new IntPtr(ptr);
                 using (var bitmap = new Bitmap(w, h, stride, PixelFormat.Format32bppPArgb, intptr))
                 {
                     IntPtr hIcon = bitmap.GetHicon();

@@ -82,8 +82,8 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 			app.EmailAddressDetectionComplete += App_EmailAddressDetectionComplete;
 			if (app.LoadInBackground || app.LoadInvisible)
 			{
-				base.Visibility = Visibility.Hidden;
-				base.ShowInTaskbar = false;
+				Visibility = Visibility.Hidden;
+				ShowInTaskbar = false;
 			}
 			if (!app.LoadInvisible)
 			{
@@ -212,8 +212,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 				return;
 			}
 			StringBuilder stringBuilder = new StringBuilder();
-			string text2 = text;
-			foreach (char c in text2)
+			foreach (char c in text)
 			{
 				if (char.IsNumber(c))
 				{
@@ -269,7 +268,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 					try
 					{
 						AuthenticationResult authenticationResult = await azureAuthHelper.Authenticate(true, false).ConfigureAwait(continueOnCapturedContext: true);
-						if (((authenticationResult != null) ? authenticationResult.AccessToken : null) == null)
+						if (authenticationResult?.AccessToken == null)
 						{
 							MessageBox.Show("An error occurred while trying to authenticate with Office 365.\r\nNo authentication token was returned by Office 365.", "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Hand);
 							shouldSave = false;
@@ -290,14 +289,9 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 			}
 			else
 			{
-				bool? isSignatureSetup = signatureValidationResult.IsSignatureSetup;
-				if (isSignatureSetup.HasValue)
+				if (signatureValidationResult.IsSignatureSetup == false)
 				{
-					isSignatureSetup = signatureValidationResult.IsSignatureSetup;
-					if (!isSignatureSetup.Value)
-					{
-						Process.Start("https://www.branding-portal.example/pages/signature-not-found.html");
-					}
+					Process.Start("https://www.branding-portal.example/pages/signature-not-found.html");
 				}
 				MessageBox.Show("The Configuration changes cannot be saved until the following errors are corrected:\r\n" + signatureValidationResult.ErrorMessage, "Outlook Signature Deployment Tool", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 			}
@@ -361,7 +355,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 								MessageBox.Show("An error occurred while trying to push your signature to Office 365.\r\nDetails: " + ex.Message, "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Hand);
 							}
 							bool pushToOffice365Succeeded;
-							if (((authenticationResult != null) ? authenticationResult.AccessToken : null) != null)
+							if (authenticationResult?.AccessToken != null)
 							{
 								Office365Service office365Service = new Office365Service(authenticationResult.AccessToken);
 								pushToOffice365Succeeded = userSignatureDownloader.PushToCloudService(office365Service, emailAddressTextBox.Text, null);
@@ -371,7 +365,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 									try
 									{
 										authenticationResult = await azureAuthHelper.Authenticate(true, true).ConfigureAwait(continueOnCapturedContext: true);
-										if (((authenticationResult != null) ? authenticationResult.AccessToken : null) != null)
+										if (authenticationResult?.AccessToken != null)
 										{
 											pushToOffice365Succeeded = userSignatureDownloader.PushToCloudService(new Office365Service(authenticationResult.AccessToken), emailAddressTextBox.Text, null);
 										}
@@ -439,14 +433,9 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 			}
 			else
 			{
-				bool? isSignatureSetup = signatureValidationResult.IsSignatureSetup;
-				if (isSignatureSetup.HasValue)
+				if (signatureValidationResult.IsSignatureSetup == false)
 				{
-					isSignatureSetup = signatureValidationResult.IsSignatureSetup;
-					if (!isSignatureSetup.Value)
-					{
-						Process.Start("https://www.branding-portal.example/pages/signature-not-found.html");
-					}
+					Process.Start("https://www.branding-portal.example/pages/signature-not-found.html");
 				}
 				MessageBox.Show("The Configuration changes cannot be saved until the following errors are corrected:\r\n" + signatureValidationResult.ErrorMessage, "Outlook Signature Deployment Tool", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 			}
@@ -461,8 +450,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 			downloadAdditionalSignaturesWindow.SecondaryEmailAddress = DeploymentToolConfiguration.Current.SecondaryEmailAddress;
 			downloadAdditionalSignaturesWindow.SecondaryEmailAddressSignatureName = DeploymentToolConfiguration.Current.SecondaryEmailAddressSignatureName;
 			downloadAdditionalSignaturesWindow.SecondaryEmailCloudDeploymentMode = DeploymentToolConfiguration.Current.SecondaryEmailCloudDeploymentMode;
-			bool? dialogResult = downloadAdditionalSignaturesWindow.ShowDialog();
-			if (dialogResult.HasValue && dialogResult.Value)
+			if (downloadAdditionalSignaturesWindow.ShowDialog() == true)
 			{
 				DeploymentToolConfiguration.Current.TemporarySignatureName = downloadAdditionalSignaturesWindow.TemporarySignatureName;
 				DeploymentToolConfiguration.Current.SecondaryEmailAddress = downloadAdditionalSignaturesWindow.SecondaryEmailAddress;
