@@ -7,26 +7,26 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 {
     internal static class BitmapSourceExtensions
     {
-        public static unsafe Icon ToIcon(this BitmapSource srs)
+        public static unsafe Icon ToIcon(this BitmapSource bitmapSource)
         {
-            int w = srs.PixelWidth;
-            int h = srs.PixelHeight;
-            int stride = w * ((srs.Format.BitsPerPixel + 7) / 8);
+            int w = bitmapSource.PixelWidth;
+            int h = bitmapSource.PixelHeight;
+            int stride = w * ((bitmapSource.Format.BitsPerPixel + 7) / 8);
             var bits = new byte[h * stride];
-            srs.CopyPixels(bits, stride, 0);
-            Icon retIcon;
+            bitmapSource.CopyPixels(bits, stride, 0);
+            Icon icon;
             fixed (byte* ptr = bits)
             {
-                IntPtr intptr = new IntPtr(ptr);
-                using (var bitmap = new Bitmap(w, h, stride, PixelFormat.Format32bppPArgb, intptr))
+                IntPtr pixels = new IntPtr(ptr);
+                using (var bitmap = new Bitmap(w, h, stride, PixelFormat.Format32bppPArgb, pixels))
                 {
                     IntPtr hIcon = bitmap.GetHicon();
-                    retIcon = (Icon)Icon.FromHandle(hIcon).Clone();
+                    icon = (Icon)Icon.FromHandle(hIcon).Clone();
                     NativeMethods.DestroyIcon(hIcon);
                 }
             }
 
-            return retIcon;
+            return icon;
         }
     }
 }

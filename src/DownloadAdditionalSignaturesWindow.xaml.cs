@@ -74,7 +74,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
             
             if (enabled)
             {
-                this.EnableDisablePassword();
+                this.UpdateOffice365ErrorVisibility();
             }
             else
             {
@@ -91,12 +91,12 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
             }
         }
 
-        private void EnableDisablePassword()
+        private void UpdateOffice365ErrorVisibility()
         {
-            var enabled = ((this.cloudSyncCheckBox.IsChecked ?? false) && ((this.cloudSyncComboBox.SelectedIndex + 1) == (Int32)CloudDeploymentMode.Office365));
+            var isOffice365Selected = ((this.cloudSyncCheckBox.IsChecked ?? false) && ((this.cloudSyncComboBox.SelectedIndex + 1) == (Int32)CloudDeploymentMode.Office365));
             if (this.office365SignatureDownloadErrorLabel != null)
             {
-                if (enabled && !DeploymentToolConfiguration.Current.SecondaryEmailLastOffice365SyncSucceeded)
+                if (isOffice365Selected && !DeploymentToolConfiguration.Current.SecondaryEmailLastOffice365SyncSucceeded)
                 {
                     this.office365SignatureDownloadErrorLabel.Visibility = Visibility.Visible;
                 }
@@ -406,17 +406,17 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 
         private void cloudSyncCheckBox_Checked(Object sender, RoutedEventArgs e)
         {
-            this.EnableDisablePassword();
+            this.UpdateOffice365ErrorVisibility();
         }
 
         private void cloudSyncCheckBox_Unchecked(Object sender, RoutedEventArgs e)
         {
-            this.EnableDisablePassword();
+            this.UpdateOffice365ErrorVisibility();
         }
 
         private void cloudSyncComboBox_SelectionChanged(Object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            this.EnableDisablePassword();
+            this.UpdateOffice365ErrorVisibility();
         }
 
         #endregion Private Methods

@@ -100,12 +100,12 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 			}
 		}
 
-		private void EnableDisablePassword()
+		private void UpdateOffice365ErrorVisibility()
 		{
-			bool flag = cloudSyncCheckBox.IsChecked == true && (CloudDeploymentMode)(cloudSyncComboBox.SelectedIndex + 1) == CloudDeploymentMode.Office365;
+			bool isOffice365Selected = cloudSyncCheckBox.IsChecked == true && (CloudDeploymentMode)(cloudSyncComboBox.SelectedIndex + 1) == CloudDeploymentMode.Office365;
 			if (office365SignatureDownloadErrorLabel != null)
 			{
-				if (flag && !DeploymentToolConfiguration.Current.LastOffice365SyncSucceeded)
+				if (isOffice365Selected && !DeploymentToolConfiguration.Current.LastOffice365SyncSucceeded)
 				{
 					office365SignatureDownloadErrorLabel.Visibility = Visibility.Visible;
 				}
@@ -307,24 +307,24 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 
 		private void editYourSignatureButton_Click(object sender, RoutedEventArgs e)
 		{
-			string text;
+			string url;
 			if (!string.IsNullOrEmpty(DeploymentToolConfiguration.Current.Client))
 			{
 				SignatureValidationResult signatureValidationResult = DeploymentToolConfiguration.Current.Validate();
 				if (signatureValidationResult?.IsSignatureSetup == true)
 				{
-					text = "https://www.signatures-portal.example/signatures/redir.php?email=" + Uri.EscapeDataString(emailAddressTextBox.Text);
+					url = "https://www.signatures-portal.example/signatures/redir.php?email=" + Uri.EscapeDataString(emailAddressTextBox.Text);
 				}
 				else
 				{
-					text = "https://signatures-portal.example/sig.php/" + DeploymentToolConfiguration.Current.Client;
+					url = "https://signatures-portal.example/sig.php/" + DeploymentToolConfiguration.Current.Client;
 				}
 			}
 			else
 			{
-				text = "https://www.signatures-portal.example/signatures/redir.php?email=" + Uri.EscapeDataString(emailAddressTextBox.Text);
+				url = "https://www.signatures-portal.example/signatures/redir.php?email=" + Uri.EscapeDataString(emailAddressTextBox.Text);
 			}
-			Process.Start(text);
+			Process.Start(url);
 		}
 
 		private async void downloadYourSignatureNowButton_Click(object sender, RoutedEventArgs e)
@@ -370,10 +370,10 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 											pushToOffice365Succeeded = userSignatureDownloader.PushToCloudService(new Office365Service(authenticationResult.AccessToken), emailAddressTextBox.Text, null);
 										}
 									}
-									catch (MsalException ex2)
+									catch (MsalException ex)
 									{
-										SentryHelper.CaptureHandledException(ex2);
-										MessageBox.Show("An error occurred while trying to push your signature to Office 365.\r\nDetails: " + ex2.Message, "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+										SentryHelper.CaptureHandledException(ex);
+										MessageBox.Show("An error occurred while trying to push your signature to Office 365.\r\nDetails: " + ex.Message, "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Hand);
 									}
 								}
 							}
@@ -417,18 +417,18 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 					}
 					repliesForwardsCheckBox.IsChecked = DeploymentToolConfiguration.Current.SetDefaultReplyForwardSignature;
 				}
-				catch (WebException ex3)
+				catch (WebException ex)
 				{
-					MessageBox.Show("An error occurred while attempting to download signatures. Details: " + ex3.Message, "Download All", MessageBoxButton.OK, MessageBoxImage.Hand);
+					MessageBox.Show("An error occurred while attempting to download signatures. Details: " + ex.Message, "Download All", MessageBoxButton.OK, MessageBoxImage.Hand);
 				}
-				catch (ProtocolViolationException ex4)
+				catch (ProtocolViolationException ex)
 				{
-					MessageBox.Show("An error occurred while attempting to download signatures. Details: " + ex4.Message, "Download All", MessageBoxButton.OK, MessageBoxImage.Hand);
-					SentryHelper.CaptureHandledException(ex4);
+					MessageBox.Show("An error occurred while attempting to download signatures. Details: " + ex.Message, "Download All", MessageBoxButton.OK, MessageBoxImage.Hand);
+					SentryHelper.CaptureHandledException(ex);
 				}
-				catch (SignatureDownloadException ex5)
+				catch (SignatureDownloadException ex)
 				{
-					MessageBox.Show(ex5.Message, "Download Signature", MessageBoxButton.OK, MessageBoxImage.Hand);
+					MessageBox.Show(ex.Message, "Download Signature", MessageBoxButton.OK, MessageBoxImage.Hand);
 				}
 			}
 			else
@@ -512,25 +512,25 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 			{
 				return;
 			}
-			ICloudEmailService cloudEmailService2;
+			ICloudEmailService secondaryCloudEmailService;
 			if (DeploymentToolConfiguration.Current.SecondaryEmailCloudDeploymentMode == CloudDeploymentMode.Office365)
 			{
 				AzureAuthHelper authHelper = new AzureAuthHelper(this);
 				try
 				{
 					AuthenticationResult authenticationResult = authHelper.Authenticate(false, false).GetAwaiter().GetResult();
-					cloudEmailService2 = ((authenticationResult?.AccessToken != null) ? new Office365Service(authenticationResult.AccessToken) : null);
+					secondaryCloudEmailService = ((authenticationResult?.AccessToken != null) ? new Office365Service(authenticationResult.AccessToken) : null);
 				}
 				catch (MsalException)
 				{
-					cloudEmailService2 = null;
+					secondaryCloudEmailService = null;
 				}
 			}
 			else
 			{
-				cloudEmailService2 = new GoogleAppsService();
+				secondaryCloudEmailService = new GoogleAppsService();
 			}
-			if (cloudEmailService2 != null && userSignatureDownloader.PushToCloudService(cloudEmailService2, DeploymentToolConfiguration.Current.SecondaryEmailAddress, DeploymentToolConfiguration.Current.SecondaryEmailAddressSignatureName))
+			if (secondaryCloudEmailService != null && userSignatureDownloader.PushToCloudService(secondaryCloudEmailService, DeploymentToolConfiguration.Current.SecondaryEmailAddress, DeploymentToolConfiguration.Current.SecondaryEmailAddressSignatureName))
 			{
 				DeploymentToolConfiguration.Current.SecondaryEmailLastOffice365SyncSucceeded = true;
 			}
@@ -562,17 +562,17 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 
 		private void cloudSyncCheckBox_Checked(object sender, RoutedEventArgs e)
 		{
-			EnableDisablePassword();
+			UpdateOffice365ErrorVisibility();
 		}
 
 		private void cloudSyncCheckBox_Unchecked(object sender, RoutedEventArgs e)
 		{
-			EnableDisablePassword();
+			UpdateOffice365ErrorVisibility();
 		}
 
 		private void cloudSyncComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			EnableDisablePassword();
+			UpdateOffice365ErrorVisibility();
 		}
 
 		private void checkForUpdateHyperlink_Click(object sender, RoutedEventArgs e)

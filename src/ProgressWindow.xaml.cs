@@ -58,7 +58,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
             // caller until the controls are updated.
             if (!Dispatcher.CheckAccess())
             {
-                UpdateCopyDataStatusDelegate updatestatus = UpdateStatusText;
+                UpdateStatusTextDelegate updatestatus = UpdateStatusText;
                 Dispatcher.Invoke(updatestatus, new object[] { percentComplete, currentTaskStatus });
             }
             else
@@ -92,11 +92,11 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
         /// <summary>
         /// Exits the frame.
         /// </summary>
-        /// <param name="f">The f.</param>
+        /// <param name="frame">The frame to exit.</param>
         /// <returns></returns>
-        private static object ExitFrame(object f)
+        private static object ExitFrame(object frame)
         {
-            ((DispatcherFrame)f).Continue = false;
+            ((DispatcherFrame)frame).Continue = false;
 
             return null;
         }
@@ -163,7 +163,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
         /// </summary>
         /// <param name="percentComplete">the current percentage complete</param>
         /// <param name="currentTaskStatus">the current task and status</param>
-        private delegate void UpdateCopyDataStatusDelegate(int percentComplete, string currentTaskStatus);
+        private delegate void UpdateStatusTextDelegate(int percentComplete, string currentTaskStatus);
    
         /// <summary>
         /// Close the window, with force an option
