@@ -270,7 +270,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 						AuthenticationResult authenticationResult = await azureAuthHelper.Authenticate(true, false).ConfigureAwait(continueOnCapturedContext: true);
 						if (authenticationResult?.AccessToken == null)
 						{
-							MessageBox.Show("An error occurred while trying to authenticate with Office 365.\r\nNo authentication token was returned by Office 365.", "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+							MessageBox.Show("An error occurred while trying to authenticate with Office 365.\r\nNo authentication token was returned by Office 365.", "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Error);
 							shouldSave = false;
 						}
 					}
@@ -278,7 +278,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 					{
 						shouldSave = false;
 						SentryHelper.CaptureHandledException(ex);
-						MessageBox.Show("An error occurred while trying to authenticate with Office 365.\r\nDetails: " + ex.Message, "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+						MessageBox.Show("An error occurred while trying to authenticate with Office 365.\r\nDetails: " + ex.Message, "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Error);
 					}
 				}
 				if (shouldSave)
@@ -352,7 +352,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 							{
 								authenticationResult = null;
 								SentryHelper.CaptureHandledException(ex);
-								MessageBox.Show("An error occurred while trying to push your signature to Office 365.\r\nDetails: " + ex.Message, "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+								MessageBox.Show("An error occurred while trying to push your signature to Office 365.\r\nDetails: " + ex.Message, "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Error);
 							}
 							bool pushToOffice365Succeeded;
 							if (authenticationResult?.AccessToken != null)
@@ -373,7 +373,7 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 									catch (MsalException ex)
 									{
 										SentryHelper.CaptureHandledException(ex);
-										MessageBox.Show("An error occurred while trying to push your signature to Office 365.\r\nDetails: " + ex.Message, "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+										MessageBox.Show("An error occurred while trying to push your signature to Office 365.\r\nDetails: " + ex.Message, "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Error);
 									}
 								}
 							}
@@ -383,11 +383,11 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 							}
 							if (pushToOffice365Succeeded)
 							{
-								MessageBox.Show("Your signature was downloaded and pushed to Office 365 successfully.", "Download Your Signature", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+								MessageBox.Show("Your signature was downloaded and pushed to Office 365 successfully.", "Download Your Signature", MessageBoxButton.OK, MessageBoxImage.Information);
 							}
 							else
 							{
-								MessageBox.Show("Could not save your signature to Office 365. Check that your Office 365 credentials were entered correctly and your Office 365 account is linked to this email address.", "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+								MessageBox.Show("Could not save your signature to Office 365. Check that your Office 365 credentials were entered correctly and your Office 365 account is linked to this email address.", "Office 365 Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Error);
 							}
 						}
 						else if (cloudDeploymentMode == CloudDeploymentMode.GoogleApps)
@@ -395,17 +395,17 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 							GoogleAppsService googleAppsService = new GoogleAppsService();
 							if (userSignatureDownloader.PushToCloudService(googleAppsService, emailAddressTextBox.Text, null))
 							{
-								MessageBox.Show("Your signature was downloaded and pushed to Google Apps successfully.", "Download Your Signature", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+								MessageBox.Show("Your signature was downloaded and pushed to Google Apps successfully.", "Download Your Signature", MessageBoxButton.OK, MessageBoxImage.Information);
 							}
 							else
 							{
-								MessageBox.Show("Could not save your signature to Google Apps. Contact your administrator to confirm your Google Apps configuration is correct.", "Google Apps Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+								MessageBox.Show("Could not save your signature to Google Apps. Contact your administrator to confirm your Google Apps configuration is correct.", "Google Apps Signature Deployment Error", MessageBoxButton.OK, MessageBoxImage.Error);
 							}
 						}
 					}
 					else
 					{
-						MessageBox.Show("Your signature was downloaded successfully.", "Download Your Signature", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+						MessageBox.Show("Your signature was downloaded successfully.", "Download Your Signature", MessageBoxButton.OK, MessageBoxImage.Information);
 					}
 					if (DeploymentToolConfiguration.Current.AllowUserToChooseReplyForwardSignature)
 					{
@@ -419,16 +419,16 @@ namespace FenleVik.SignatureAgent.SignatureDeploymentTool
 				}
 				catch (WebException ex)
 				{
-					MessageBox.Show("An error occurred while attempting to download signatures. Details: " + ex.Message, "Download All", MessageBoxButton.OK, MessageBoxImage.Hand);
+					MessageBox.Show("An error occurred while attempting to download signatures. Details: " + ex.Message, "Download All", MessageBoxButton.OK, MessageBoxImage.Error);
 				}
 				catch (ProtocolViolationException ex)
 				{
-					MessageBox.Show("An error occurred while attempting to download signatures. Details: " + ex.Message, "Download All", MessageBoxButton.OK, MessageBoxImage.Hand);
+					MessageBox.Show("An error occurred while attempting to download signatures. Details: " + ex.Message, "Download All", MessageBoxButton.OK, MessageBoxImage.Error);
 					SentryHelper.CaptureHandledException(ex);
 				}
 				catch (SignatureDownloadException ex)
 				{
-					MessageBox.Show(ex.Message, "Download Signature", MessageBoxButton.OK, MessageBoxImage.Hand);
+					MessageBox.Show(ex.Message, "Download Signature", MessageBoxButton.OK, MessageBoxImage.Error);
 				}
 			}
 			else
